@@ -1,0 +1,40 @@
+using System.Diagnostics;
+using System.IO;
+
+namespace MainApp.Library
+{
+    class LaunchDebugger
+    {
+        string _source;
+        StreamWriter _writer;
+        bool _active;
+
+        public LaunchDebugger(bool active)
+        {
+            _active = active;
+            if (_active)
+            {
+                _source = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName).Substring(0, 3) + "debug.txt";
+                _writer = File.AppendText(_source);
+            }
+        }
+
+        public void WriteLine(string line)
+        {
+            if (_active)
+                _writer.WriteLine(line);
+        }
+
+        public void Flush()
+        {
+            if (_active)
+                _writer.Flush();
+        }
+
+        public void Close()
+        {
+            if (_active)
+                _writer.Close();
+        }
+    }
+}
