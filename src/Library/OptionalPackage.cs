@@ -194,6 +194,8 @@ namespace MainApp.Library
 		public List<OptionalPackageAction> _productActions = new List<OptionalPackageAction>();
 		public List<OptionalPackageAction> _documentActions = new List<OptionalPackageAction>();
 
+		internal FileSystemProcessor FileSystem { get; } = new FileSystemProcessor();
+
 		private MetaService _meta;
 		private JobsService _jobs;
 	}

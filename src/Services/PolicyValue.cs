@@ -1,0 +1,9 @@
+namespace MainApp.Services
+{
+	public enum PolicyValue
+	{
+		OptimizedForPerformance,
+		OptimizedForQuickRemoval,
+		ConfigError
+	}
+}
