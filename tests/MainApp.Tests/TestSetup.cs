@@ -22,6 +22,7 @@ namespace MainApp.Tests
 		protected readonly string Root = Path.Combine (Path.GetTempPath (), "mainapp-tests-" + Guid.NewGuid ().ToString ("N"));
 		protected string Origin => Path.Combine (Root, "origin");
 		protected string Disks => Path.Combine (Root, "disks");
+		protected readonly AppBootstrapper Bootstrapper = new AppBootstrapper ();
 
 		protected ProgramTest ()
 		{
@@ -30,8 +31,7 @@ namespace MainApp.Tests
 			Environment.SetEnvironmentVariable ("STORAGE_DISKS", Disks);
 			Environment.SetEnvironmentVariable ("USAGE_REPORT_FILE", Path.Combine (Root, "usage.txt"));
 			GlobalState.ErrorDescription = null;
-			new AppBootstrapper ();
-			IoC.Get<MetaService> ().OriginDirectory = new DirectoryInfo (Origin);
+			Bootstrapper.Start (new string[0], Origin, null);
 		}
 
 		public void Dispose ()

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MainApp.Jobs.Implementations;
 using MainApp.Library;
@@ -90,9 +92,9 @@ namespace MainApp.ViewModels.Stages
 			}
 		}
 
-		protected override void OnActivate ()
+		protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivatedAsync(cancellationToken);
 
 			// On entering, jobs added by a previous visit are removed so leaving can add them
 			// again without duplicates.
@@ -109,7 +111,7 @@ namespace MainApp.ViewModels.Stages
 			InstallDocsEnabled = _installApp && _acronisAppPackage.HasDocumentation;
 		}
 
-		protected override void OnDeactivate (bool close)
+		protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
 			// On leaving, the files job goes to the front of the queue and the app job to the end,
 			// except in editor mode, where only the app job is added.
@@ -121,6 +123,7 @@ namespace MainApp.ViewModels.Stages
 				}
 				_jobs.Add(_acronisAppJob);
 			}
+			return Task.CompletedTask;
 		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Windows;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MainApp.Library;
 using MainApp.Library.Native;
@@ -32,9 +34,9 @@ namespace MainApp.ViewModels.Stages
             _usage = IoC.Get<UsageDataService>();
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             // Leaves only the Close button, so the user cannot go back into a half-finished run.
             _wizard.HasCancel = false;
@@ -58,9 +60,9 @@ namespace MainApp.ViewModels.Stages
         /// <summary>
         /// Unsubscribes from Finished so a later activation does not attach a second handler.
         /// </summary>
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
             ((WizardViewModel)_wizard).Finished -= OnWizardFinished;
         }
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using Caliburn.Micro;
 using MainApp.Library;
-using MainApp.Support.Logging;
 
 namespace MainApp.ViewModels.Stages
 {

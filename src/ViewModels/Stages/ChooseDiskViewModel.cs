@@ -1,6 +1,8 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MainApp.Library;
 using MainApp.Services;
@@ -118,9 +120,9 @@ namespace MainApp.ViewModels.Stages
 			base.OnViewLoaded(view);
 		}
 
-		protected override void OnActivate ()
+		protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivatedAsync(cancellationToken);
 
 			// Keeps the previous selection so it can be restored after the list is rebuilt from
 			// the current compatible disks.

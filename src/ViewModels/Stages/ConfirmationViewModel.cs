@@ -1,6 +1,8 @@
 using Caliburn.Micro;
 using MainApp.ViewModels.Wizard;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using RocketHelpers;
 using MainApp.ViewModels.Stages.Confirmation;
 using MainApp.Library;
@@ -99,9 +101,9 @@ namespace MainApp.ViewModels.Stages
             return null;
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             // Populate jobs list
             foreach (var job in _jobs)
@@ -125,9 +127,9 @@ namespace MainApp.ViewModels.Stages
             _wizard.FinishText = Properties.Resources.WizardButtonStart;
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
             // Cleared on every exit because OnActivate appends; without this, going back and forth
             // would show duplicate rows.
             Items.Clear();

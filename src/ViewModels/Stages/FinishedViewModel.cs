@@ -2,6 +2,8 @@ using Caliburn.Micro;
 using MainApp.ViewModels.Wizard;
 using MainApp.Services;
 using System.Windows;
+using System.Threading;
+using System.Threading.Tasks;
 using RocketHelpers;
 using MainApp.Library.Native;
 using MainApp.Library;
@@ -46,9 +48,9 @@ namespace MainApp.ViewModels.Stages
 
         //   ViewState ----------------------
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             // determines if user needs to restart
             RestartRequired = GlobalState.RestartNotificationRequired;
@@ -121,9 +123,9 @@ namespace MainApp.ViewModels.Stages
             }
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
             ((WizardViewModel)_wizard).Finished -= OnWizardFinished;
         }
 

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MainApp.Jobs.Implementations;
 using MainApp.Services;
@@ -59,9 +61,9 @@ namespace MainApp.ViewModels.Stages
             _copyDocsJob = new CopyDeviceDocsJob();
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             // Written to the field directly, so no change notification is raised for
             // OptionDescText here.
             _optionDescText = string.Format(_optionDescTemplate, _hardware.DisplaySize);

@@ -1,3 +1,5 @@
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MainApp.Services;
 using MainApp.ViewModels.Wizard;
@@ -29,9 +31,9 @@ namespace MainApp.ViewModels.Stages
             _usageService = IoC.Get<UsageDataService>();
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             // Clears any earlier disk choice, so going back here makes the user pick a device
             // again.

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 
 // ReSharper disable ArrangeAccessorOwnerBody
@@ -23,15 +25,15 @@ namespace MainApp.ViewModels.Wizard
 			set => Set(ref _wizardTitle, value);
 		}
 
-		protected override void OnActivate ()
+		protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivatedAsync(cancellationToken);
 
 			// Opens on the first screen only when nothing is active yet, so reactivating the
 			// wizard keeps the current screen.
 			if (ActiveItem == null && Items.Any())
 			{
-				ActivateItem(Items.First());
+				await ActivateItemAsync(Items.First());
 			}
 		}
 
@@ -39,7 +41,7 @@ namespace MainApp.ViewModels.Wizard
 		/// Recomputes the button state from the new screen's position before activation, so a
 		/// screen's own OnActivate can then override these values.
 		/// </summary>
-		protected override void ChangeActiveItem (Screen newItem, bool closePrevious)
+		protected override async Task ChangeActiveItemAsync (Screen newItem, bool closePrevious, CancellationToken cancellationToken)
 		{
 			var index = Items.IndexOf(newItem);
 			CanNavigateBack = index > 0;
@@ -53,7 +55,7 @@ namespace MainApp.ViewModels.Wizard
 			HasFinish = CanFinish;
 			FinishText = "Finish";
 
-			base.ChangeActiveItem(newItem, closePrevious);
+			await base.ChangeActiveItemAsync(newItem, closePrevious, cancellationToken);
 		}
 
 		private bool _canNavigateBack = true;
@@ -148,7 +150,7 @@ namespace MainApp.ViewModels.Wizard
 		public void FinalScreen()
 		{
 			// Jumps straight to the last screen without asking any screen whether to skip.
-			ActivateItem(Items.Last());
+			ActivateItemAsync(Items.Last());
 		}
 
 		public void NavigateBack()
@@ -176,7 +178,7 @@ namespace MainApp.ViewModels.Wizard
 					switch (wizardScreen.RequestNavigation)
 					{
 						case WizardNavigationResponse.ShowThisScreen:
-							ActivateItem(previous);
+							ActivateItemAsync(previous);
 							break;
 						case WizardNavigationResponse.SkipThisScreen:
 							// At index 1 the recursive call reads Items[-1] and throws, so the
@@ -185,13 +187,13 @@ namespace MainApp.ViewModels.Wizard
 							TryNavigateBack(index - 1);
 							break;
 						case WizardNavigationResponse.ShowFinalScreen:
-							ActivateItem(Items.Last());
+							ActivateItemAsync(Items.Last());
 							break;
 					}
 					break;
 				}
 				default:
-					ActivateItem(previous);
+					ActivateItemAsync(previous);
 					break;
 			}
 		}
@@ -218,7 +220,7 @@ namespace MainApp.ViewModels.Wizard
 					switch (wizardScreen.RequestNavigation)
 					{
 						case WizardNavigationResponse.ShowThisScreen:
-							ActivateItem(next);
+							ActivateItemAsync(next);
 							break;
 						case WizardNavigationResponse.SkipThisScreen:
 							// If every remaining screen skips itself, recursion runs past the end
@@ -226,13 +228,13 @@ namespace MainApp.ViewModels.Wizard
 							TryNavigateNext(index + 1);
 							break;
 						case WizardNavigationResponse.ShowFinalScreen:
-							ActivateItem(Items.Last());
+							ActivateItemAsync(Items.Last());
 							break;
 					}
 					break;
 				}
 				default:
-					ActivateItem(next);
+					ActivateItemAsync(next);
 					break;
 			}
 		}
@@ -249,7 +251,7 @@ namespace MainApp.ViewModels.Wizard
 			{
 				Finished?.Invoke();
 
-				TryClose();
+				TryCloseAsync();
 			}
 		}
 
@@ -257,25 +259,26 @@ namespace MainApp.ViewModels.Wizard
 		{
 			Finished?.Invoke();
 
-			TryClose();
+			TryCloseAsync();
 		}
 
 		/// <summary>
-		/// While cancelling is disabled the callback is never invoked, so the close request stays
-		/// pending; Close sets _closing to bypass this.
+		/// While cancelling is disabled the returned task never completes, so the close request
+		/// stays pending; Close sets _closing to bypass this.
 		/// </summary>
-		public override void CanClose (System.Action<bool> callback)
+		public override Task<bool> CanCloseAsync (CancellationToken cancellationToken = default)
 		{
 			if (_closing || CanCancel)
 			{
-				base.CanClose(callback);
+				return base.CanCloseAsync(cancellationToken);
 			}
+			return new TaskCompletionSource<bool>().Task;
 		}
 
 		public void Close()
 		{
 			_closing = true;
-			TryClose();
+			TryCloseAsync();
 		}
 	}
 }
