@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using MainApp.ViewModels.Wizard;
 using MainApp.Services;
+using System.Diagnostics;
 using System.Windows;
 using System.Threading;
 using System.Threading.Tasks;
@@ -133,6 +134,15 @@ namespace MainApp.ViewModels.Stages
         {
             // Ends the application through the normal WPF shutdown path.
             Application.Current.Shutdown();
+        }
+
+        /// <summary>
+        /// Opens the destination in Explorer: the new volume after a format, else the origin.
+        /// </summary>
+        public void Open()
+        {
+            var destination = _meta.FinalDrivePath ?? _meta.OriginDirectory;
+            Process.Start("explorer.exe", destination.FullName);
         }
 
         //  Properties ---------------------------
