@@ -20,11 +20,7 @@ namespace MainApp.Services
 			if (!File.Exists (packagesFile))
 				return null;
 
-			var packages = PList.Parse (File.ReadAllText (packagesFile)).Root ["Packages"];
-			if (packages == null)
-				return null;
-
-			foreach (PListEntry entry in packages.Children) {
+			foreach (PListEntry entry in PList.Parse (File.ReadAllText (packagesFile)).Root ["Packages"].Children) {
 				var package = new OptionalPackage (Path.Combine (origin, ((string)entry).TrimStart ('/')));
 				if (package.Name == name)
 					return package;
