@@ -21,17 +21,16 @@ namespace MainApp.Services
 			foreach (var disk in _watcher.Disks)
 				AddDisk (disk);
 			_watcher.DiskArrived += disk => {
-				var volume = AddDisk (disk);
-				if (volume != null)
+				foreach (var volume in AddDisk (disk))
 					DiskArrived?.Invoke (volume);
 			};
 			_watcher.DiskRemoved += disk => {
-				MacVolume volume;
+				List<MacVolume> removed;
 				lock (_lock) {
-					volume = CompatibleDisks.FirstOrDefault (x => x.Disk.FilePath == disk.FilePath);
-					CompatibleDisks.Remove (volume);
+					removed = CompatibleDisks.Where (x => x.Disk.FilePath == disk.FilePath).ToList ();
+					CompatibleDisks.RemoveAll (removed.Contains);
 				}
-				if (volume != null)
+				foreach (var volume in removed)
 					DiskRemoved?.Invoke (volume);
 			};
 		}
@@ -62,20 +61,20 @@ namespace MainApp.Services
 		/// Each partition whose Mac volume holds the drive-guide info joins CompatibleDisks, with
 		/// that info loaded; the others are closed again.
 		/// </summary>
-		private MacVolume AddDisk (IDisk disk)
+		private List<MacVolume> AddDisk (IDisk disk)
 		{
-			MacVolume compatible = null;
+			var compatible = new List<MacVolume> ();
 			foreach (var partition in disk.Partitions) {
 				var volume = new MacVolume (disk, partition.Offset, partition.Size);
 				if (volume.IsValidDriveGuideVolume ()) {
 					volume.LoadDriveGuideInfo ();
-					lock (_lock)
-						CompatibleDisks.Add (volume);
-					compatible = compatible ?? volume;
+					compatible.Add (volume);
 				} else {
 					volume.Dispose ();
 				}
 			}
+			lock (_lock)
+				CompatibleDisks.AddRange (compatible);
 			return compatible;
 		}
 	}
