@@ -28,9 +28,8 @@ namespace MainApp.Services
 		/// </summary>
 		public string PackageFilePath {
 			get {
-				return LaunchMode == DriveGuideMode.InEditor
-					? Path.Combine (OriginDirectory.FullName, Paths.PackageFiles.Trim ('/'))
-					: Path.Combine (Path.GetTempPath (), Paths.PackageFiles.Trim ('/'));
+				var parent = LaunchMode == DriveGuideMode.InEditor ? OriginDirectory.FullName : Path.GetTempPath ();
+				return Path.Combine (parent, Paths.PackageFiles.Trim ('/'));
 			}
 		}
 
