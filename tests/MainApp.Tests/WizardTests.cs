@@ -149,10 +149,15 @@ namespace MainApp.Tests
 			Jobs.Add (new PackagePreFormatJob (new OptionalPackage (null)));
 			Jobs.Add (new PolicyChangeJob { Policy = PolicyValue.OptimizedForQuickRemoval });
 			Assert.Equal (WizardNavigationResponse.ShowThisScreen, confirmation.RequestNavigation);
+			// Queued after the check above: with exFAT chosen it would ask the user first.
+			Jobs.Insert (new DiskFormatJob (null) { Format = DiskFormatJob.FormatChoice.EXFAT }, 0);
+			Jobs.Insert (new CopyManifestJob (), 1);
+			Jobs.Insert (new CopyDeviceDocsJob (), 2);
 			await wizard.ActivateItemAsync (confirmation);
 
-			Assert.Equal (new[] { "Set the drive for quick removal" }, confirmation.Items.Select (x => x.ItemText));
-			Assert.False (confirmation.HasDiskChangeJobs);
+			Assert.Equal (new[] { "Format the drive as exFAT", "Copy the drive's content back onto it", "Copy the drive's documentation onto it",
+				"Set the drive for quick removal" }, confirmation.Items.Select (x => x.ItemText));
+			Assert.True (confirmation.HasDiskChangeJobs);
 			Assert.True (wizard.FinishAsNavigateNext);
 			Assert.Equal ("Start", wizard.FinishText);
 		}

@@ -13,6 +13,8 @@ namespace MainApp.Jobs.Implementations
 		private readonly HardwareDeviceService _hardwareDevice;
 		private readonly MetaService _meta;
 
+		public override string Description { get { return Properties.Resources.CopyDocsJobDescription; } }
+
 		public CopyDeviceDocsJob ()
 		{
 			_hardwareDevice = IoC.Get<HardwareDeviceService> ();

@@ -13,6 +13,8 @@ namespace MainApp.Jobs.Implementations
 	{
 		private readonly MetaService _meta;
 
+		public override string Description { get { return Properties.Resources.CopyContentJobDescription; } }
+
 		public CopyManifestJob ()
 		{
 			_meta = IoC.Get<MetaService> ();

@@ -24,6 +24,10 @@ namespace MainApp.Jobs.Implementations
 
 		public FormatChoice Format { get; set; } = FormatChoice.NTFS;
 
+		public override string Description { get { return string.Format (Properties.Resources.FormatJobDescriptionTemplate, FileSystemName); } }
+
+		private string FileSystemName { get { return Format == FormatChoice.NTFS ? "NTFS" : "exFAT"; } }
+
 		public DiskFormatJob (string originDriveLetter)
 		{
 			_originDriveLetter = originDriveLetter;
@@ -35,10 +39,9 @@ namespace MainApp.Jobs.Implementations
 		{
 			var volume = _hardwareDevice.SelectedDisk;
 			var partition = volume.Partition;
-			var fileSystemName = Format == FormatChoice.NTFS ? "NTFS" : "exFAT";
 			var label = Format == FormatChoice.NTFS ? volume.NewVolumeName : volume.NewVolumeNameShort;
 
-			var fileSystem = partition.SupportedFileSystemFormats.First (x => x.Name == fileSystemName);
+			var fileSystem = partition.SupportedFileSystemFormats.First (x => x.Name == FileSystemName);
 			var newVolume = partition.Format (fileSystem, label, _originDriveLetter);
 			_meta.FinalDrivePath = new DirectoryInfo (newVolume.RootPath);
 		}
