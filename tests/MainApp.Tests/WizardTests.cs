@@ -180,6 +180,27 @@ namespace MainApp.Tests
 		}
 
 		[Fact]
+		public async Task FinishedNamesTheDriveAndTheNewVolumeAndAsksForARestart ()
+		{
+			Bootstrapper.Start (new[] { "/restart" }, Origin, null);
+			var wizard = await StartWizard ();
+			SelectDisk (("Manufacturer", "Maker"), ("DisplayName", "Drive"), ("NewVolumeName", "SETUP DRIVE"));
+			Jobs.Add (new DiskFormatJob (null));
+			GlobalState.FormatWasPerformed = true;
+			var finished = Screen<FinishedViewModel> (wizard);
+
+			await wizard.ActivateItemAsync (Screen<ProgressViewModel> (wizard));
+
+			// The volume's name is set just before the free space is read through kernel32, which is not here.
+			Assert.True (SpinWait.SpinUntil (() => finished.DriveNameText != "Drive Name", 10000));
+			Assert.Equal ("SETUP DRIVE", finished.DriveNameText);
+			Assert.Equal ("Your Maker Drive is ready to use with Windows.", finished.ContentText);
+			Assert.True (finished.RestartRequired);
+			Assert.False (finished.OpenButtonVisible);
+			Assert.False (wizard.HasFinish);
+		}
+
+		[Fact]
 		public async Task FailedJobGoesToCancelledWithItsError ()
 		{
 			var wizard = await StartWizard ();
