@@ -42,7 +42,7 @@ namespace MainApp.Library
 			bool isQualified = Path.IsPathRooted(path);
 			if (isQualified)
 			{
-				isQualified = (path[0] == DirectorySeparatorChar0) || (path[0] == DirectorySeparatorChar1);
+				isQualified = (path[0] != DirectorySeparatorChar0) && (path[0] != DirectorySeparatorChar1) && (path[0] != '\\');
 			}
 			return isQualified;
 		}

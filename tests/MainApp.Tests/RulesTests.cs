@@ -6,7 +6,7 @@ namespace MainApp.Tests
 	public class RulesTests
 	{
 		[Theory]
-		[InlineData ("E:\\", "/.PackageFiles/", "", "/.PackageFiles/")]
+		[InlineData ("E:\\", "/.PackageFiles/", "", "E:\\/.PackageFiles/")]
 		[InlineData ("E:\\", "TARGET_VOLUME\\Backup\\", "F:", "F:\\Backup\\")]
 		[InlineData ("E:\\", "\\Backup\\setup.exe", "", "E:\\Backup\\setup.exe")]
 		[InlineData ("E:\\Staged", "Backup\\setup.exe", "F:", "E:\\Staged\\Backup\\setup.exe")]
