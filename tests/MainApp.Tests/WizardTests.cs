@@ -95,6 +95,30 @@ namespace MainApp.Tests
 		}
 
 		[Fact]
+		public async Task ChooseDiskKeepsTheSelectionOnlyWhileItsDiskIsThere ()
+		{
+			var wizard = await StartWizard ();
+			var hardware = IoC.Get<HardwareDeviceService> ();
+			var second = OpenVolume (MakeDriveGuideDisk ("Second"));
+			hardware.CompatibleDisks.AddRange (new[] { OpenVolume (MakeDriveGuideDisk ("First")), second });
+			var chooseDisk = Screen<ChooseDiskViewModel> (wizard);
+			await wizard.ActivateItemAsync (chooseDisk);
+			chooseDisk.SelectedItem = chooseDisk.DiskList[1];
+
+			await wizard.ActivateItemAsync (Screen<IntroductionViewModel> (wizard));
+			await wizard.ActivateItemAsync (chooseDisk);
+			Assert.Same (second, chooseDisk.SelectedItem.Drive);
+			Assert.True (wizard.CanNavigateNext);
+
+			await wizard.ActivateItemAsync (Screen<IntroductionViewModel> (wizard));
+			hardware.CompatibleDisks.Remove (second);
+			await wizard.ActivateItemAsync (chooseDisk);
+			Assert.Null (chooseDisk.SelectedItem);
+			Assert.Null (hardware.SelectedDisk);
+			Assert.False (wizard.CanNavigateNext);
+		}
+
+		[Fact]
 		public async Task FormatChoiceQueuesFormatContentAndDocs ()
 		{
 			var wizard = await StartWizard ();

@@ -78,17 +78,17 @@ namespace MainApp.ViewModels.Stages
 
 		private void OnDiskRemoved (MacVolume disk)
 		{
-			// Matches by reference equality on MacVolume.
-			var diskItem = DiskList.Where(x => x.Drive == disk).FirstOrDefault();
-			if (diskItem != null)
+			OnUIThread(() =>
 			{
-				OnUIThread(() =>
+				// Matches by reference equality on MacVolume.
+				var diskItem = DiskList.Where(x => x.Drive == disk).FirstOrDefault();
+				if (diskItem != null)
 				{
 					DiskList.Remove(diskItem);
 
 					AnyDisksConnected = DiskList.Count > 0;
-				});
-			}
+				}
+			});
 		}
 
 		public WizardNavigationResponse RequestNavigation
@@ -129,6 +129,7 @@ namespace MainApp.ViewModels.Stages
 			var selected = _selectedItem;
 
 			DiskList.Clear();
+			SelectedItem = null;
 
 			foreach(var disk in _hardwareService.CompatibleDisks)
 			{
