@@ -158,6 +158,8 @@ namespace MainApp.Library
 
 		private BitmapImage LoadImageFromBinary (byte[] fileData)
 		{
+			if (fileData == null)
+				return null;
 			using (MemoryStream fileStream = new MemoryStream(fileData)) {
 				fileStream.Seek (0, SeekOrigin.Begin);
 				BitmapImage result = new BitmapImage ();
@@ -174,6 +176,8 @@ namespace MainApp.Library
 		{
 			string fullPath = Paths.Resources + fileName;
 			using (MacFile file = OpenFileOnMacVolume(fullPath)) {
+				if (file == null)
+					return null;
 				byte[] result = new byte[file.Size];
 				file.Read (result, 0, result.Length);
 				return result;

@@ -86,7 +86,11 @@ namespace MainApp.Library
 		{
 			_plist = PListLibrary.PList.Parse(plist);
 
-			foreach (PListLibrary.Documents.PListEntry child in _plist.Root["SetupVolumeItems"].Children)
+			PListLibrary.Documents.PListEntry setupVolumeItems = _plist.Root["SetupVolumeItems"];
+			if (setupVolumeItems == null)
+				return;
+
+			foreach (PListLibrary.Documents.PListEntry child in setupVolumeItems.Children)
 			{
 				string s = (string)child;
 				if (!string.IsNullOrWhiteSpace(s))

@@ -137,6 +137,7 @@ namespace MainApp.Library
 				{
 					Jobs.Implementations.PackageProcessorJobSharedState.RestartRequired = true;
 				}
+				process.Dispose();
 			}
 		}
 

@@ -66,7 +66,7 @@ namespace MainApp.ViewModels.Stages
 			set
 			{
 				Set(ref _installApp, value);
-				InstallDocsEnabled = value;
+				InstallDocsEnabled = value && _acronisAppPackage.HasDocumentation;
 			}
 		}
 
