@@ -15,8 +15,7 @@ namespace MainApp.Library
 
 		public void Dispose ()
 		{
-			IntPtr fileHandle = _fileHandle;
-			NativeMethods.CloseMacFile (fileHandle);
+			NativeMethods.CloseMacFile (_fileHandle);
 			_fileHandle = IntPtr.Zero;
 		}
 

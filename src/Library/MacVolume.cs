@@ -186,10 +186,9 @@ namespace MainApp.Library
 
 		public string Label {
 			get {
-				string sLabel = string.Empty;
-				IntPtr volumeHandle = _volumeHandle;
-				NativeMethods.GetVolumeLabel (volumeHandle, out sLabel);
-				return sLabel;
+				string label;
+				NativeMethods.GetVolumeLabel (_volumeHandle, out label);
+				return label;
 			}
 		}
 
@@ -213,8 +212,7 @@ namespace MainApp.Library
 
 		public void Dispose ()
 		{
-			IntPtr volumeHandle = _volumeHandle;
-			NativeMethods.CloseMacVolume (volumeHandle);
+			NativeMethods.CloseMacVolume (_volumeHandle);
 			_volumeHandle = IntPtr.Zero;
 		}
 

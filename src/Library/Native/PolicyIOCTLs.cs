@@ -1,5 +1,4 @@
 using NativeIO;
-using Native = NativeIO.FILE;
 
 namespace MainApp.Library.Native
 {

@@ -133,9 +133,6 @@ namespace MainApp.ViewModels.Stages
             // Cleared on every exit because OnActivate appends; without this, going back and forth
             // would show duplicate rows.
             Items.Clear();
-            foreach (var job in _jobs)
-            {
-            }
 
             // Restores the Finish button to its default so later screens do not inherit the Start
             // behaviour.

@@ -109,11 +109,6 @@ namespace MainApp.ViewModels.Stages
             // Start operating on the files
             if (_jobs != null)
             {
-                foreach (var job in _jobs)
-                {
-
-                }
-
                 // Handlers are attached before Run so the first JobStarted event is not missed.
                 _jobs.JobStarted += OnJobStarted;
                 _jobs.JobCompleted += OnJobCompleted;
@@ -159,7 +154,6 @@ namespace MainApp.ViewModels.Stages
 
             // Onto the finish screen once we've completed all the Jobs
             if (_jobs.Count() <= 0) _wizard.NextScreen();
-            return;
         }
 
         // Properties -----
