@@ -15,9 +15,9 @@ namespace MainApp.Library
 
 		public void AddPathToIgnoreList (string path)
 		{
-			var test = path.Trim ();
-			if (!string.IsNullOrWhiteSpace (test) && !_blackList.Contains (test)) {
-				_blackList.Add (test);
+			var trimmed = path.Trim ();
+			if (!string.IsNullOrWhiteSpace (trimmed) && !_blackList.Contains (trimmed)) {
+				_blackList.Add (trimmed);
 			}
 		}
 

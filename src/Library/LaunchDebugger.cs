@@ -5,7 +5,7 @@ namespace MainApp.Library
 {
     class LaunchDebugger
     {
-        string _source;
+        string _logFilePath;
         StreamWriter _writer;
         bool _active;
 
@@ -14,8 +14,8 @@ namespace MainApp.Library
             _active = active;
             if (_active)
             {
-                _source = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName).Substring(0, 3) + "debug.txt";
-                _writer = File.AppendText(_source);
+                _logFilePath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName).Substring(0, 3) + "debug.txt";
+                _writer = File.AppendText(_logFilePath);
             }
         }
 

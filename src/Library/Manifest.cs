@@ -43,14 +43,14 @@ namespace MainApp.Library
 
 		public void CopyFilesAndDirectories(string source, string dest)
 		{
-			using (var _fsProc = new FileSystemProcessor())
+			using (var fsProc = new FileSystemProcessor())
 			{
 				//
 				// Make sure that we do NOT copy the source (installer media) back over itself if the source is also
 				// the destination.
 				//
 				var fileToIgnore = Paths.ProcessDriveGuidePath(source, Paths.PackageFiles, string.Empty);
-				_fsProc.AddPathToIgnoreList(fileToIgnore);
+				fsProc.AddPathToIgnoreList(fileToIgnore);
 
 				//
 				// Copy directories.
@@ -59,7 +59,7 @@ namespace MainApp.Library
 				{
 					try
 					{
-						_fsProc.CopyDirectoryAndChildren(source + dirPath, dest + dirPath);
+						fsProc.CopyDirectoryAndChildren(source + dirPath, dest + dirPath);
 					}
 					catch (Exception)
 					{
@@ -73,7 +73,7 @@ namespace MainApp.Library
 				{
 					try
 					{
-						_fsProc.CopyFile(source + filePath, dest + filePath);
+						fsProc.CopyFile(source + filePath, dest + filePath);
 					}
 					catch (Exception)
 					{

@@ -4,8 +4,8 @@ namespace MainApp.Library
 {
 	public static class Paths
 	{
-		static char DirectorySeparatorChar0 = '/';
-		static char DirectorySeparatorChar1 = ':';
+		static char MacDirectorySeparatorChar = '/';
+		static char ClassicMacDirectorySeparatorChar = ':';
 
 		public static string ProcessDriveGuidePath(string pathRoot, string input, string finalDrivePath)
 		{
@@ -42,7 +42,7 @@ namespace MainApp.Library
 			bool isQualified = Path.IsPathRooted(path);
 			if (isQualified)
 			{
-				isQualified = (path[0] != DirectorySeparatorChar0) && (path[0] != DirectorySeparatorChar1) && (path[0] != '\\');
+				isQualified = (path[0] != MacDirectorySeparatorChar) && (path[0] != ClassicMacDirectorySeparatorChar) && (path[0] != '\\');
 			}
 			return isQualified;
 		}

@@ -72,9 +72,9 @@ namespace MainApp.ViewModels.Stages
             ((WizardViewModel)_wizard).Finished += OnWizardFinished;
 
             // update content ui and adjust labels to account for manufacturer
-            var _device = _hardwareDevice.SelectedDisk;
+            var device = _hardwareDevice.SelectedDisk;
             var template = Properties.Resources.FinishedBodyTemplate;
-            ContentText = string.Format(template, _device.Manufacturer, _device.DisplayName);
+            ContentText = string.Format(template, device.Manufacturer, device.DisplayName);
 
             // Decides whether the view reports that work was done, using JobsService's flag.
             WorkWasPerformed = _jobs.WorkWasPerformed;
@@ -111,15 +111,15 @@ namespace MainApp.ViewModels.Stages
             // The result is used without a null check, so the path must resolve to a known volume.
             var volume = _hardwareDevice.FindVolumeWithDriveLetter(path);
             DriveNameText = volume.FriendlyName;
-            ulong freeSpace, availBytes, bytesTotal;
+            ulong freeBytesAvailable, totalBytes, totalFreeBytes;
             // If the native call fails, the size text keeps its previous or template value.
-            if (NativeMethods.GetDiskFreeSpaceEx(path, out freeSpace, out availBytes, out bytesTotal))
+            if (NativeMethods.GetDiskFreeSpaceEx(path, out freeBytesAvailable, out totalBytes, out totalFreeBytes))
             {
                 // The counts are cast from ulong to long for ByteSize; values above long.MaxValue
-                // would turn negative. The available bytes come first, then the total free bytes.
+                // would turn negative. The total size comes first, then the bytes free to this user.
                 DriveSizeText = string.Format(Properties.Resources.FinishedViewDriveSizeText,
-                    ByteSize.ToString((long)availBytes, ByteSizeUnits.Automatic),
-                    ByteSize.ToString((long)freeSpace, ByteSizeUnits.Automatic)
+                    ByteSize.ToString((long)totalBytes, ByteSizeUnits.Automatic),
+                    ByteSize.ToString((long)freeBytesAvailable, ByteSizeUnits.Automatic)
                 );
             }
         }

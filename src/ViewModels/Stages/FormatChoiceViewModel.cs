@@ -31,7 +31,7 @@ namespace MainApp.ViewModels.Stages
         /// </summary>
         private bool _ntfsSelected = true;
         private bool _exfatSelected;
-        private bool _copyDocumenationEnabled = true;
+        private bool _copyDocumentationEnabled = true;
 
         private static string _optionDescTemplate => Properties.Resources.FormatChoiceOptionDescriptionTemplate;
         /// <summary>
@@ -121,10 +121,10 @@ namespace MainApp.ViewModels.Stages
 
         public bool CopyDocumentationEnabled
         {
-            get => _copyDocumenationEnabled;
+            get => _copyDocumentationEnabled;
             set
             {
-                Set(ref _copyDocumenationEnabled, value);
+                Set(ref _copyDocumentationEnabled, value);
                 UpdateFormatJobs();
             }
         }
@@ -168,7 +168,7 @@ namespace MainApp.ViewModels.Stages
             _jobsService.Insert(_copyContentJob, 1);
 
             // Docs are copied only when the disk has them and the user left the option on.
-            if (_hasDocumentation && _copyDocumenationEnabled)
+            if (_hasDocumentation && _copyDocumentationEnabled)
             {
                 _jobsService.Insert(_copyDocsJob, 2);
             }

@@ -100,10 +100,10 @@ namespace MainApp.ViewModels.Stages
             // Change UI Data
             _progress = 0.0f;
 
-            var _device = _hardwareDevice.SelectedDisk;
-            if(_device != null)
+            var device = _hardwareDevice.SelectedDisk;
+            if(device != null)
             {
-                _headerText = string.Format(Properties.Resources.ProgressTitleTemplate, _device.Manufacturer, _device.DisplayName);
+                _headerText = string.Format(Properties.Resources.ProgressTitleTemplate, device.Manufacturer, device.DisplayName);
             }
             	
             // Start operating on the files
