@@ -127,7 +127,7 @@ namespace MainApp.Library
 			if (!string.IsNullOrEmpty (fileContents)) {
 				_infoPList = PList.Parse (fileContents);
 
-				// Grap the display name and manucaturer.
+				// Grab the display name and manufacturer.
 				DisplayName = (string)_infoPList.Root ["ProductName"];
 				Manufacturer = (string)_infoPList.Root ["Manufacturer"];
 				NewVolumeName = (string)_infoPList.Root ["UserVolumeName"];

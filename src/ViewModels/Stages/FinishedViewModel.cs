@@ -99,7 +99,7 @@ namespace MainApp.ViewModels.Stages
             }
             else
             {
-                // desination was not initialized
+                // destination was not initialized
                 UpdateDriveDetails(_meta.OriginDirectory.FullName);
             }
 

@@ -63,7 +63,7 @@ namespace MainApp.ViewModels.Stages
 
         private bool CheckForPermissionToDelete()
         {
-            // Show a Continue/Cancel dialog to gif the user a little more forewarning
+            // Show a Continue/Cancel dialog to give the user a little more forewarning
             // before allowing us to go and blast out the file system
             return Dialogs.ShowEraseCancel(
                 string.Format(Properties.Resources.ProgressConfirmationTitleTemplate,
